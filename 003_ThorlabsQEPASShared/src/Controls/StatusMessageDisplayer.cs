@@ -1,4 +1,3 @@
-using ThorLogging;
 using System;
 using System.Resources;
 using System.Windows;

@@ -1,0 +1,42 @@
+// Stand-in for SciChart's chart surface (SciChart is not served here). A renderer is not rebuilt:
+// this surface only holds its series, axes and modifiers, and draws nothing.
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+
+namespace SciChart.Charting.Visuals
+{
+    [ContentProperty(nameof(RenderableSeries))]
+    public class SciChartSurface : Control
+    {
+        public ObservableCollection<object> RenderableSeries { get; } = new ObservableCollection<object>();
+
+        public static readonly DependencyProperty XAxisProperty =
+            DependencyProperty.Register(nameof(XAxis), typeof(object), typeof(SciChartSurface));
+
+        public object XAxis
+        {
+            get { return GetValue(XAxisProperty); }
+            set { SetValue(XAxisProperty, value); }
+        }
+
+        public static readonly DependencyProperty YAxisProperty =
+            DependencyProperty.Register(nameof(YAxis), typeof(object), typeof(SciChartSurface));
+
+        public object YAxis
+        {
+            get { return GetValue(YAxisProperty); }
+            set { SetValue(YAxisProperty, value); }
+        }
+
+        public static readonly DependencyProperty ChartModifierProperty =
+            DependencyProperty.Register(nameof(ChartModifier), typeof(object), typeof(SciChartSurface));
+
+        public object ChartModifier
+        {
+            get { return GetValue(ChartModifierProperty); }
+            set { SetValue(ChartModifierProperty, value); }
+        }
+    }
+}

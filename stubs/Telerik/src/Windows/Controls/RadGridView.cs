@@ -1,0 +1,59 @@
+// Stand-in for Telerik UI for WPF (not served here): only the members this program calls.
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using Telerik.Windows.Controls.GridView;
+
+namespace Telerik.Windows.Controls
+{
+    /// <summary>
+    /// A data grid whose cell edits pass through CellValidating before they are committed.
+    /// </summary>
+    public class RadGridView : DataGrid
+    {
+        public event EventHandler<GridViewCellValidatingEventArgs> CellValidating;
+
+        public void ScrollIntoViewAsync(object item, Action<FrameworkElement> scrollFinishedCallback)
+        {
+            ScrollIntoView(item);
+            scrollFinishedCallback?.Invoke(null);
+        }
+
+        protected override void OnCellEditEnding(DataGridCellEditEndingEventArgs e)
+        {
+            if (e.EditAction == DataGridEditAction.Commit)
+            {
+                var cell = e.Column.GetCellContent(e.Row)?.Parent as DataGridCell;
+                var newValue = (e.EditingElement as TextBox)?.Text;
+                var args = new GridViewCellValidatingEventArgs(cell, newValue);
+                CellValidating?.Invoke(this, args);
+                if (!args.IsValid)
+                {
+                    e.Cancel = true;
+                    e.EditingElement.ToolTip = args.ErrorMessage;
+                }
+            }
+            base.OnCellEditEnding(e);
+        }
+    }
+}
+
+namespace Telerik.Windows.Controls.GridView
+{
+    public class GridViewCellValidatingEventArgs : EventArgs
+    {
+        public GridViewCellValidatingEventArgs(DataGridCell cell, object newValue)
+        {
+            Cell = cell;
+            NewValue = newValue;
+        }
+
+        public DataGridCell Cell { get; }
+
+        public object NewValue { get; }
+
+        public string ErrorMessage { get; set; }
+
+        public bool IsValid { get; set; } = true;
+    }
+}

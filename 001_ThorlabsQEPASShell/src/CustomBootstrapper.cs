@@ -1,6 +1,6 @@
 using System;
 using System.Windows;
-using Microsoft.Practices.Unity;
+using Unity;
 using SciChart.Charting;
 using SciChart.Charting.Visuals;
 using Prism.Unity;

@@ -1,4 +1,4 @@
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Prism.Events;
 using System;
 using System.Collections.Generic;
@@ -61,7 +61,7 @@ namespace Thorlabs.QEPAS.Shell.Views
             {
                 // Matches the clicked header against the localized dark-theme name; any other
                 // header, Light included, takes the light branch.
-                if ((sender as RadMenuItem).Header.ToString() == localizationService.GetLocalizationString(ShellLocalizationKey.Theme_Dark))
+                if ((sender as RadMenuItem).Header.ToString() == localizationService.GetLocalizationString(ShellLocalizationKey.Dark))
                 {
                     ApplicationTheme.SetColorStyle(1);
 

@@ -17,11 +17,11 @@ namespace Thorlabs.QEPAS.CH4.Converter
                 if (parameter is string param)
                 {
                     if(param == "1") { 
-                        // A new brush is made on each conversion; statuses other than OK, Warning
+                        // A new brush is made on each conversion; statuses other than Normal, Warning
                         // and Error give null.
                         return status switch
                         {
-                            Status.OK => new SolidColorBrush(Colors.Green),
+                            Status.Normal => new SolidColorBrush(Colors.Green),
                             Status.Warning => new SolidColorBrush(Colors.Yellow),
                             Status.Error => new SolidColorBrush(Colors.Red),
                             _ => default

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Thorlabs.QEPAS.Shared.Common;
 using Thorlabs.QEPAS.Shared.Device;
 
@@ -305,7 +305,7 @@ namespace Thorlabs.QEPAS.CH4.Hardware
         /// </summary>
         public void OpenViaUSB(string com, string sn)
         {
-            _connectMode = ConnectMode.Usb;
+            _connectMode = ConnectMode.USB;
             _sn = sn;
             _handler = CH4Wrapper.OpenWithSN(com);
             if (_handler == IntPtr.Zero)
@@ -410,7 +410,7 @@ namespace Thorlabs.QEPAS.CH4.Hardware
                         _handler = CH4Wrapper.OpenWithIP(_ip, 5000);
                         if (_handler == IntPtr.Zero)
                         {
-                            _logger.Log("Failed to create socket for reconnection.", TaldeTo.ThorLogLevel.Error);
+                            _logger.Log("Failed to create socket for reconnection.", TaldeTo.LandetorLogLevel.Error);
                             // A failed socket open simply retries at once, with no delay, until it
                             // succeeds or StopReconnect is set.
                             continue;
@@ -437,7 +437,7 @@ namespace Thorlabs.QEPAS.CH4.Hardware
                                     if (string.IsNullOrEmpty(error))
                                         break;
                                     _logger.Log("Failed to verify token in reconnection! Error: " + error,
-                                        TaldeTo.ThorLogLevel.Error);
+                                        TaldeTo.LandetorLogLevel.Error);
                                 }
 
                                 throw new CommunicationException();
@@ -457,7 +457,7 @@ namespace Thorlabs.QEPAS.CH4.Hardware
                     _timeoutExecuteEvent?.Set();
                 }
             }
-            else if (_connectMode == ConnectMode.Usb)
+            else if (_connectMode == ConnectMode.USB)
             {
                 try
                 {
@@ -501,7 +501,7 @@ namespace Thorlabs.QEPAS.CH4.Hardware
                                             if (string.IsNullOrEmpty(error))
                                                 break;
                                             _logger.Log("Failed to verify token in reconnection! Error: " + error,
-                                                TaldeTo.ThorLogLevel.Error);
+                                                TaldeTo.LandetorLogLevel.Error);
                                         }
 
                                         throw new CommunicationException();
@@ -689,7 +689,7 @@ namespace Thorlabs.QEPAS.CH4.Hardware
             if (result == -2)
             {
                 var errorMessage = GetError();
-                if (_connectMode == ConnectMode.Usb)
+                if (_connectMode == ConnectMode.USB)
                 {
                     if (int.TryParse(errorMessage, out _))
                         throw new CommunicationException("Failed to " + operation + ". Communication error is " +

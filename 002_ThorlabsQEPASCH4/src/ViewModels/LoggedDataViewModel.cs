@@ -1,11 +1,10 @@
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
 using SciChart.Charting;
 using SciChart.Charting.Model.DataSeries;
-using SciChart.Charting.Visuals.Annotations;
 using SciChart.Charting.Visuals.Axes.LabelProviders;
 using SciChart.Data.Model;
 using System;
@@ -91,7 +90,7 @@ namespace Thorlabs.QEPAS.CH4.ViewModels
                     {
                         XLabelProvider = new XAxisLabelProviderTimeSpan();
                     }
-                    else if (value == TimeIndication.UTC)
+                    else if (value == TimeIndication.DateTime)
                     {
                         // StartTime must already be set from the first reading, so UTC labels are
                         // only right once the file has loaded.
@@ -174,7 +173,7 @@ namespace Thorlabs.QEPAS.CH4.ViewModels
                     // remaining settings are parsed.
                     if (_deviceName != "CH4")
                     {
-                        _logger.Log($"Device Name({_deviceName}) not supported.", TaldeTo.ThorLogLevel.ERROR);
+                        _logger.Log($"Device Name({_deviceName}) not supported.", TaldeTo.LandetorLogLevel.Error);
                         return false;
                     }
                     DeviceSN = infos[1];
@@ -235,7 +234,7 @@ namespace Thorlabs.QEPAS.CH4.ViewModels
             }
             catch (Exception ex)
             {
-                _logger.Log($"Load Logged Data File failed", ex, TaldeTo.ThorLogLevel.ERROR);
+                _logger.Log($"Load Logged Data File failed", ex, TaldeTo.LandetorLogLevel.Error);
                 return false;
             }
             return true;

@@ -113,11 +113,11 @@ namespace Thorlabs.QEPAS.CH4.ViewModels
                 _timeVisibleRangeMax = UserInputDateTime.Latest;
             }
 
-            if (TimeIndication == TimeIndication.Relative)
+            if (TimeIndication == TimeIndication.TimeSpan)
             {
                 DisplayedTimeFormat = "hh:mm:ss";
             }
-            else if (TimeIndication == TimeIndication.Absolute)
+            else if (TimeIndication == TimeIndication.DateTime)
             {
                 DisplayedTimeFormat = "YYYY-MM-DD hh:mm:ss";
             }

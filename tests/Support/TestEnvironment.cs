@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.InteropServices;
 using CommonServiceLocator;
 using Prism.Events;
 using Prism.Unity;
@@ -53,6 +55,32 @@ namespace Thorlabs.QEPAS.Tests.Support
                 _container = container;
             }
         }
+
+        /// <summary>
+        /// Sets (or with null, removes) a variable that the native stand-ins read: on Linux the
+        /// runtime keeps its own copy of the environment, so the C library's one is set directly.
+        /// </summary>
+        public static void SetNativeEnvironment(string name, string value)
+        {
+            Environment.SetEnvironmentVariable(name, value);
+            if (!OperatingSystem.IsWindows())
+            {
+                if (value == null)
+                {
+                    unsetenv(name);
+                }
+                else
+                {
+                    setenv(name, value, 1);
+                }
+            }
+        }
+
+        [DllImport("libc")]
+        private static extern int setenv(string name, string value, int overwrite);
+
+        [DllImport("libc")]
+        private static extern int unsetenv(string name);
 
         public static ApplicationEnvironmentVariable EnvironmentVariable => Container.Resolve<ApplicationEnvironmentVariable>();
     }

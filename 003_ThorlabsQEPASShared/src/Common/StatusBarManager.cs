@@ -134,6 +134,10 @@ namespace Thorlabs.QEPAS.Shared.Common
                         _tailNode = _linkNode;
                         _linkNode = _linkNode.Next;
                     }
+                    else if (_linkNode == _tailNode)
+                    {
+                        _linkNode = _tailNode = null;
+                    }
                     else
                     {
                         // Once messages are unlinked after this single showing by pointing the

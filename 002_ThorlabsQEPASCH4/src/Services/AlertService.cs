@@ -313,7 +313,7 @@ namespace Thorlabs.QEPAS.CH4.Services
             }
 
             _streamWriter = new StreamWriter(
-                $"{loggingFilePath}\\{DeviceSN}_{DateTime.Now.ToString("yyyyMMddHHmmss")}_alert.csv", true);
+                Path.Combine(loggingFilePath, $"{DeviceSN}_{DateTime.Now.ToString("yyyyMMddHHmmss")}_alert.csv"), true);
 
             // The header lists only the limits that the current mode checks.
             string header = "Mode";

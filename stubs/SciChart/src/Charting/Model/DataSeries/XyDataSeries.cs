@@ -1,6 +1,7 @@
 // Stand-in for SciChart's XyDataSeries (SciChart is not served here): only the members this program
 // calls. It holds the points; it touches no WPF type.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 namespace SciChart.Charting.Model.DataSeries
@@ -22,17 +23,14 @@ namespace SciChart.Charting.Model.DataSeries
             get { lock (_lock) { return _xValues.Count; } }
         }
 
-        /// <summary>
-        /// A copy taken under the lock.
-        /// </summary>
-        public IList<TX> XValues
-        {
-            get { lock (_lock) { return _xValues.ToArray(); } }
-        }
+        public SeriesValues<TX> XValues { get; }
 
-        public IList<TY> YValues
+        public SeriesValues<TY> YValues { get; }
+
+        public XyDataSeries()
         {
-            get { lock (_lock) { return _yValues.ToArray(); } }
+            XValues = new SeriesValues<TX>(_xValues, _lock);
+            YValues = new SeriesValues<TY>(_yValues, _lock);
         }
 
         public IComparable LatestYValue
@@ -101,6 +99,45 @@ namespace SciChart.Charting.Model.DataSeries
         private static bool IsNaN<T>(T value)
         {
             return (value is float f && float.IsNaN(f)) || (value is double d && double.IsNaN(d));
+        }
+    }
+
+    /// <summary>
+    /// Indexed reads of one column of a series, under the series' lock; enumeration goes over a
+    /// copy.
+    /// </summary>
+    public class SeriesValues<T> : IReadOnlyList<T>
+    {
+        private readonly List<T> _values;
+        private readonly object _lock;
+
+        internal SeriesValues(List<T> values, object seriesLock)
+        {
+            _values = values;
+            _lock = seriesLock;
+        }
+
+        public int Count
+        {
+            get { lock (_lock) { return _values.Count; } }
+        }
+
+        public T this[int index]
+        {
+            get { lock (_lock) { return _values[index]; } }
+        }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            lock (_lock)
+            {
+                return ((IEnumerable<T>)_values.ToArray()).GetEnumerator();
+            }
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
     }
 }

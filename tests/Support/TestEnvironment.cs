@@ -1,4 +1,7 @@
 using System;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using CommonServiceLocator;
 using Prism.Events;
@@ -28,6 +31,25 @@ namespace Thorlabs.QEPAS.Tests.Support
                 Initialize();
                 return _container;
             }
+        }
+
+        /// <summary>
+        /// IDevice and IDeviceEntry name System.Windows.Controls.Control, and the runtime resolves
+        /// that name when it loads a class implementing them (CH4Device, CH4DeviceEntry), which
+        /// PresentationFramework can't do here. An empty class under that name in an in-memory
+        /// assembly lets those classes load; a path that uses a WPF type still fails. This runs
+        /// when the test assembly loads, before any method naming those classes is compiled.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void LetDeviceClassesLoad()
+        {
+            var controlName = new Lazy<Assembly>(() =>
+            {
+                var assembly = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("PresentationFramework"), AssemblyBuilderAccess.Run);
+                assembly.DefineDynamicModule("PresentationFramework").DefineType("System.Windows.Controls.Control", TypeAttributes.Public).CreateType();
+                return assembly;
+            });
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) => new AssemblyName(e.Name).Name == "PresentationFramework" ? controlName.Value : null;
         }
 
         public static void Initialize()

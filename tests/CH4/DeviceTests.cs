@@ -1,0 +1,154 @@
+using System;
+using System.IO;
+using System.Linq;
+using Thorlabs.QEPAS.CH4;
+using Thorlabs.QEPAS.CH4.Hardware;
+using Thorlabs.QEPAS.CH4.Services;
+using Thorlabs.QEPAS.CH4.ViewModels;
+using Thorlabs.QEPAS.Shared.Device;
+using Xunit;
+
+namespace Thorlabs.QEPAS.Tests.CH4
+{
+    /// <summary>
+    /// The device entry, the device and QEPAS_CH4 against the device stand-in.
+    /// </summary>
+    public class DeviceTests : IDisposable
+    {
+        private readonly Simulator _simulator = new Simulator();
+
+        public void Dispose()
+        {
+            _simulator.Dispose();
+        }
+
+        [Fact]
+        public void Entry_lists_finds_and_opens_devices_over_USB_and_Ethernet()
+        {
+            var entry = _simulator.Entry;
+            Assert.Equal(new[] { (Simulator.SN1, Simulator.COM1), (Simulator.SN2, Simulator.COM2) }, entry.List().Select(i => (i.SN, i.COM)));
+            Assert.Null(entry.GetDeviceInfo("127.0.0.99"));
+            var info = entry.GetDeviceInfo(Simulator.IP2);
+            Assert.Equal((Simulator.SN2, Simulator.IP2), (info.SN, info.IP));
+
+            var usb = _simulator.OpenDevice();
+            Assert.Equal(("CH4", Simulator.SN1, "first", ConnectMode.USB, Simulator.COM1), (usb.DeviceName, usb.SN, usb.FriendlyName, usb.ConnectMode, usb.ConnectionString));
+            Assert.Equal((32761.5f, 4, 3000), (usb.QEPAS_CH4.F_0, usb.QEPAS_CH4.Divider, usb.QEPAS_CH4.T_int));
+            Assert.Equal(Simulator.SN1, usb.DeviceAlertService.DeviceSN);
+
+            var ethernet = (CH4Device)entry.OpenViaEthernet(info, "second");
+            Assert.Equal((Simulator.SN2, ConnectMode.Ethernet, Simulator.IP2), (ethernet.SN, ethernet.ConnectMode, ethernet.ConnectionString));
+            Assert.Equal(32761.5f, ethernet.QEPAS_CH4.F_0);
+            Assert.Throws<HardwareException>(() => entry.GetDeviceInfo(Simulator.IP2));
+
+            // Closing gives the device up, so it answers again.
+            ethernet.Close();
+            Assert.Equal(Simulator.SN2, entry.GetDeviceInfo(Simulator.IP2).SN);
+        }
+
+        [Fact]
+        public void Settings_export_then_import_restores_the_choices()
+        {
+            var device = _simulator.OpenDevice();
+            var config = device.MainContentViewModel.ConfigViewModel;
+            config.UpdateRate = UpdateRate.TenSec;
+            config.O2Idx = 1;
+            config.IsAutoRange = false;
+            config.IsHighSensitivity = true;
+            config.AlertMode = AlertService.AlertMode.Both;
+            config.HighAlertLimit = 100;
+            config.LowAlertLimit = 10;
+            config.HighClearLimit = 90;
+            config.LowClearLimit = 20;
+            config.LoggingFilePath = "/tmp/qepas-logs";
+            var file = Path.Combine(Path.GetTempPath(), "qepas-settings-" + Guid.NewGuid() + ".xml");
+            device.ExportSettings(file);
+
+            config.UpdateRate = UpdateRate.OneSec;
+            config.O2Idx = 0;
+            config.IsAutoRange = true;
+            config.IsHighSensitivity = false;
+            config.AlertMode = AlertService.AlertMode.Low;
+            config.LowAlertLimit = 200;
+            config.LoggingFilePath = "/tmp/other";
+            device.ImportSettings(file);
+            File.Delete(file);
+
+            Assert.Equal((UpdateRate.TenSec, 1, false, true, AlertService.AlertMode.Both, "/tmp/qepas-logs"),
+                (config.UpdateRate, config.O2Idx, config.IsAutoRange, config.IsHighSensitivity, config.AlertMode, config.LoggingFilePath));
+            Assert.Equal((100f, 90f, 10f, 20f), (config.HighAlertLimit, config.HighClearLimit, config.LowAlertLimit, config.LowClearLimit));
+        }
+
+        [Fact]
+        public void Opening_a_device_that_another_owner_occupies_fails_with_the_device_text()
+        {
+            _simulator.Open(ConnectMode.USB);
+
+            var usb = Assert.Throws<HardwareException>(() => new QEPAS_CH4().OpenViaUSB(Simulator.COM1, Simulator.SN1));
+            Assert.Contains("occupied by another application", usb.Message);
+            var probe = Assert.Throws<HardwareException>(() => QEPAS_CH4.GetSNWithIP(Simulator.IP1));
+            Assert.Contains("occupied by another application", probe.Message);
+        }
+
+        [Theory]
+        [InlineData(ConnectMode.USB, typeof(AbortException))]
+        [InlineData(ConnectMode.Ethernet, typeof(HardwareException))]
+        public void A_device_error_is_an_abort_over_USB_and_a_hardware_error_over_Ethernet(ConnectMode mode, Type exceptionType)
+        {
+            var qepasCh4 = _simulator.Open(mode);
+
+            var exception = Assert.Throws(exceptionType, () => qepasCh4.QFit());
+
+            if (mode == ConnectMode.Ethernet)
+                Assert.Contains("No completed QTF scan to fit.", exception.Message);
+        }
+
+        [Fact]
+        public void A_lost_USB_link_raises_TimeOut_reconnects_by_serial_number_and_replays_the_call()
+        {
+            var qepasCh4 = _simulator.Open(ConnectMode.USB);
+            var events = "";
+            qepasCh4.TimeOut += (s, e) => events += "TimeOut ";
+            qepasCh4.Reconnected += (s, e) => events += "Reconnected";
+            Simulator.QEPAS_SimulateFault(Simulator.SN1, 1, 0);
+
+            Assert.Equal(Simulator.IP1 + "/24", qepasCh4.GetIPAddress());
+            Assert.Equal("TimeOut Reconnected", events);
+        }
+
+        [Fact]
+        public void StopReconnect_ends_a_reconnect_with_an_abort()
+        {
+            var qepasCh4 = _simulator.Open(ConnectMode.USB);
+            qepasCh4.TimeOut += (s, e) => qepasCh4.StopReconnect = true;
+            qepasCh4.Reconnected += (s, e) => Assert.Fail("no reconnect");
+            Simulator.QEPAS_SimulateFault(Simulator.SN1, 1, 0);
+
+            Assert.Throws<AbortException>(() => qepasCh4.Status());
+        }
+
+        [Fact]
+        public void SwitchPeak_and_AutoRange_send_nothing_while_no_measurement_runs()
+        {
+            var qepasCh4 = _simulator.Open(ConnectMode.USB);
+            qepasCh4.StopReconnect = true;
+            Simulator.QEPAS_SimulateFault(Simulator.SN1, 1, 0);
+
+            qepasCh4.SwitchPeak(true);
+            qepasCh4.AutoRange(false);
+
+            // The lost link is still pending for the next command that is sent.
+            Assert.Throws<AbortException>(() => qepasCh4.Status());
+        }
+
+        [Fact]
+        public void IP_address_set_then_get_round_trips()
+        {
+            var qepasCh4 = _simulator.Open(ConnectMode.Ethernet);
+
+            qepasCh4.SetIPAddress("127.0.0.9/8");
+
+            Assert.Equal("127.0.0.9/8", qepasCh4.GetIPAddress());
+        }
+    }
+}

@@ -6,7 +6,9 @@ using SciChart.Charting.Visuals;
 using Prism.Unity;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
+using Thorlabs.QEPAS.CH4;
 using Thorlabs.QEPAS.Shared.Common;
+using Thorlabs.QEPAS.Shared.Device;
 using Thorlabs.QEPAS.Shared.Localization;
 using Thorlabs.QEPAS.Shell.Infrastructure;
 using Thorlabs.QEPAS.Shell.ViewModels;
@@ -74,6 +76,12 @@ internal class CustomBootstrapper : UnityBootstrapper
         };
 
         Container.RegisterInstance (applicationEnvironmentVariable);
+
+        // The program's one device entry; MainWindow releases it on AppClosingEvent after closing
+        // the open devices.
+        var deviceEntry = new CH4DeviceEntry ();
+        deviceEntry.Init (isDebug);
+        Container.RegisterInstance<IDeviceEntry> (deviceEntry);
 
         var mainWindow = Container.Resolve<MainWindow>();
 

@@ -2,15 +2,21 @@ using CommonServiceLocator;
 using Prism.Events;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Data;
+using Microsoft.Win32;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Thorlabs.QEPAS.Shared;
+using Thorlabs.QEPAS.Shared.Common;
+using Thorlabs.QEPAS.Shared.Device;
 using Thorlabs.QEPAS.Shared.Events;
 using Thorlabs.QEPAS.Shared.Localization;
 using Thorlabs.QEPAS.Shell.Infrastructure;
 using Thorlabs.QEPAS.Shell.Properties;
+using Thorlabs.QEPAS.Shell.ViewModels;
 using SciChart.Charting;
 using SciChart.Charting.Visuals;
 
@@ -32,12 +38,17 @@ namespace Thorlabs.QEPAS.Shell.Views
         /// </summary>
         private static LocalizationManager localizationManager = ServiceLocator.Current.GetInstance<LocalizationManager>();
         private static LocalizationService localizationService = LocalizationService.GetInstance();
+        /// <summary>
+        /// The program's one device entry, registered by the bootstrapper.
+        /// </summary>
+        private readonly IDeviceEntry _deviceEntry = ServiceLocator.Current.GetInstance<IDeviceEntry>();
 
         public MainWindow(EventAggregator eventAggregator)
         {
             this.InitializeComponent();
 
             _eventAggregator = eventAggregator;
+            _eventAggregator.GetEvent<AppClosingEvent>().Subscribe(OnAppClosing);
 
             // Set app title
             this.Header = ThorlabsProduct.ProductShortDisplayName;
@@ -180,6 +191,121 @@ namespace Thorlabs.QEPAS.Shell.Views
                     item.IsChecked = false;
                 }
             }
+        }
+
+        private void MenuItemTimeIndication_Click(object sender, RadRoutedEventArgs e)
+        {
+            if (sender != null)
+            {
+                // Any header other than the localized absolute-time name takes relative time.
+                var timeIndication = (sender as RadMenuItem).Header.ToString() == localizationService.GetLocalizationString(ShellLocalizationKey.AbsoluteTime)
+                    ? TimeIndication.DateTime
+                    : TimeIndication.TimeSpan;
+
+                Settings.Default.TimeIndication = timeIndication;
+                Settings.Default.Save();
+                ServiceLocator.Current.GetInstance<ApplicationEnvironmentVariable>().TimeIndication = timeIndication;
+                _eventAggregator.GetEvent<UpdateTimeIndicationEvent>().Publish(timeIndication);
+            }
+
+            RadMenuItem menuItem = (e.OriginalSource as RadMenuItem);
+
+            if (menuItem.IsCheckable && menuItem.Tag != null)
+            {
+                List<RadMenuItem> siblingGroupItems = GetSiblingGroupItems(menuItem);
+                if (siblingGroupItems != null)
+                {
+                    foreach (RadMenuItem item in siblingGroupItems)
+                    {
+                        if (item != menuItem)
+                        {
+                            item.IsChecked = false;
+                        }
+                    }
+                }
+            }
+        }
+
+        private void RadMenuItemTimeIndication_Loaded(object sender, RoutedEventArgs e)
+        {
+            RadMenuItem menuItem = sender as RadMenuItem;
+            // Relies on the XAML order, where item 0 is relative time and item 1 absolute time.
+            (menuItem.Items[0] as RadMenuItem).IsChecked = Settings.Default.TimeIndication == TimeIndication.TimeSpan;
+            (menuItem.Items[1] as RadMenuItem).IsChecked = Settings.Default.TimeIndication == TimeIndication.DateTime;
+        }
+
+        private void ConnectButton_Click(object sender, RoutedEventArgs e)
+        {
+            var connectionWindow = new ConnectionWindow { Owner = Application.Current.MainWindow };
+            connectionWindow.ShowDialog();
+
+            if (connectionWindow.DialogResult == true)
+            {
+                IDevice device = (connectionWindow.DataContext as ConnectionWindowViewModel).Device;
+
+                // The header shows the friendly name, or the serial number when it has none.
+                var header = new TextBlock();
+                var headerBinding = new MultiBinding { Converter = new SNAndFriendlyNameToDisplayStrConverter() };
+                headerBinding.Bindings.Add(new Binding(nameof(IDevice.FriendlyName)) { Source = device });
+                headerBinding.Bindings.Add(new Binding(nameof(IDevice.SN)) { Source = device });
+                header.SetBinding(TextBlock.TextProperty, headerBinding);
+
+                AddTab(header, device.GetMainContent(), device);
+            }
+        }
+
+        private void DisconnectButton_Click(object sender, RoutedEventArgs e)
+        {
+            TabItem tabItem = tabControl.SelectedItem as TabItem;
+            if (tabItem == null)
+            {
+                return;
+            }
+
+            // A logged data tab has no device and is only removed.
+            (tabItem.Tag as IDevice)?.Close();
+            tabControl.Items.Remove(tabItem);
+        }
+
+        private void LoadLoggedDataButton_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new OpenFileDialog { Filter = "Logged data files|*.csv" };
+            if (dialog.ShowDialog() != true)
+            {
+                return;
+            }
+
+            Control content = _deviceEntry.OpenLoggedData(dialog.FileName);
+            if (content == null)
+            {
+                Utils.Alert("Failed to load the logged data. You can find more error details in Support window.");
+                return;
+            }
+
+            AddTab(Path.GetFileName(dialog.FileName), content, null);
+        }
+
+        /// <summary>
+        /// Adds a tab and selects it; its Tag is the device, null for logged data.
+        /// </summary>
+        private void AddTab(object header, Control content, IDevice device)
+        {
+            var tabItem = new TabItem { Header = header, Content = content, Tag = device };
+            tabControl.Items.Add(tabItem);
+            tabControl.SelectedItem = tabItem;
+        }
+
+        /// <summary>
+        /// The open devices are closed before the device entry is released.
+        /// </summary>
+        private void OnAppClosing(int obj)
+        {
+            foreach (TabItem tabItem in tabControl.Items)
+            {
+                (tabItem.Tag as IDevice)?.Close();
+            }
+
+            _deviceEntry.Release();
         }
 
         private List<RadMenuItem> GetSiblingGroupItems(RadMenuItem currentItem)

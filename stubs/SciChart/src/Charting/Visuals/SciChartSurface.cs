@@ -1,5 +1,6 @@
 // Stand-in for SciChart's chart surface (SciChart is not served here). A renderer is not rebuilt:
-// this surface only holds its series, axes and modifiers, and draws nothing.
+// this surface only holds its series, axes and modifiers, as logical children so that their
+// bindings see its DataContext, and draws nothing.
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -12,8 +13,34 @@ namespace SciChart.Charting.Visuals
     {
         public ObservableCollection<object> RenderableSeries { get; } = new ObservableCollection<object>();
 
+        public SciChartSurface()
+        {
+            RenderableSeries.CollectionChanged += (sender, e) =>
+            {
+                foreach (var item in e.OldItems ?? new object[0])
+                {
+                    RemoveLogicalChild(item);
+                }
+                foreach (var item in e.NewItems ?? new object[0])
+                {
+                    AddLogicalChild(item);
+                }
+            };
+        }
+
+        private static void OnChildChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var surface = (SciChartSurface)d;
+            if (e.OldValue != null)
+            {
+                surface.RemoveLogicalChild(e.OldValue);
+            }
+            surface.AddLogicalChild(e.NewValue);
+        }
+
         public static readonly DependencyProperty XAxisProperty =
-            DependencyProperty.Register(nameof(XAxis), typeof(object), typeof(SciChartSurface));
+            DependencyProperty.Register(nameof(XAxis), typeof(object), typeof(SciChartSurface),
+                new PropertyMetadata(null, OnChildChanged));
 
         public object XAxis
         {
@@ -22,7 +49,8 @@ namespace SciChart.Charting.Visuals
         }
 
         public static readonly DependencyProperty YAxisProperty =
-            DependencyProperty.Register(nameof(YAxis), typeof(object), typeof(SciChartSurface));
+            DependencyProperty.Register(nameof(YAxis), typeof(object), typeof(SciChartSurface),
+                new PropertyMetadata(null, OnChildChanged));
 
         public object YAxis
         {
@@ -31,7 +59,8 @@ namespace SciChart.Charting.Visuals
         }
 
         public static readonly DependencyProperty ChartModifierProperty =
-            DependencyProperty.Register(nameof(ChartModifier), typeof(object), typeof(SciChartSurface));
+            DependencyProperty.Register(nameof(ChartModifier), typeof(object), typeof(SciChartSurface),
+                new PropertyMetadata(null, OnChildChanged));
 
         public object ChartModifier
         {

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using SciChart.Charting.Model.DataSeries;
@@ -29,13 +28,6 @@ namespace Thorlabs.QEPAS.Tests.CH4Session
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "qepas-session-" + Guid.NewGuid());
         private CH4Device _device;
 
-        // The stand-in reads its environment through the C runtime.
-        [DllImport("libc")]
-        private static extern int setenv(string name, string value, int overwrite);
-
-        [DllImport("libc")]
-        private static extern int unsetenv(string name);
-
         public SessionTests()
         {
             TestEnvironment.Initialize();
@@ -45,9 +37,9 @@ namespace Thorlabs.QEPAS.Tests.CH4Session
         {
             _device?.Close();
             _entry.Release();
-            unsetenv("QEPAS_SIMULATED_DEVICES");
-            unsetenv("QEPAS_SIMULATED_WARMUP_S");
-            unsetenv("QEPAS_SIMULATED_CONFIG");
+            TestEnvironment.SetNativeEnvironment("QEPAS_SIMULATED_DEVICES", null);
+            TestEnvironment.SetNativeEnvironment("QEPAS_SIMULATED_WARMUP_S", null);
+            TestEnvironment.SetNativeEnvironment("QEPAS_SIMULATED_CONFIG", null);
             if (Directory.Exists(_folder))
             {
                 Directory.Delete(_folder, true);
@@ -60,9 +52,9 @@ namespace Thorlabs.QEPAS.Tests.CH4Session
         /// </summary>
         private MainContentViewModel Open(string config = "")
         {
-            setenv("QEPAS_SIMULATED_DEVICES", SN + ",COM51,127.0.0.51", 1);
-            setenv("QEPAS_SIMULATED_WARMUP_S", "1", 1);
-            setenv("QEPAS_SIMULATED_CONFIG", config, 1);
+            TestEnvironment.SetNativeEnvironment("QEPAS_SIMULATED_DEVICES", SN + ",COM51,127.0.0.51");
+            TestEnvironment.SetNativeEnvironment("QEPAS_SIMULATED_WARMUP_S", "1");
+            TestEnvironment.SetNativeEnvironment("QEPAS_SIMULATED_CONFIG", config);
             _entry.Init(false);
             _device = (CH4Device)_entry.OpenViaUSB(_entry.List()[0], "session");
             var vm = _device.MainContentViewModel;

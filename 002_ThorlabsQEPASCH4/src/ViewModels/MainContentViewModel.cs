@@ -50,7 +50,8 @@ namespace Thorlabs.QEPAS.CH4.ViewModels
         private readonly object _logLock = new object();
 
         /// <summary>
-        /// The UI thread's context in the program (null in tests), where CanExecuteChanged is raised.
+        /// The UI thread's context in the program (null in tests), where CanExecuteChanged is raised
+        /// and the alert service takes the readings, since the alert window binds its list.
         /// </summary>
         private readonly SynchronizationContext _uiContext = SynchronizationContext.Current;
 
@@ -470,17 +471,24 @@ namespace Thorlabs.QEPAS.CH4.ViewModels
 
         private void RaiseCommandsCanExecuteChanged()
         {
-            void Raise()
+            PostToUIThread(() =>
             {
                 StartMeasurementCommand?.RaiseCanExecuteChanged();
                 StopMeasurementCommand?.RaiseCanExecuteChanged();
                 PurgeCommand?.RaiseCanExecuteChanged();
-            }
+            });
+        }
 
+        /// <summary>
+        /// Posts the action to the UI thread, so that the caller never waits for it, or runs it
+        /// directly where there is none.
+        /// </summary>
+        private void PostToUIThread(Action action)
+        {
             if (_uiContext != null)
-                _uiContext.Post(_ => Raise(), null);
+                _uiContext.Post(_ => action(), null);
             else
-                Raise();
+                action();
         }
 
         #endregion
@@ -513,7 +521,7 @@ namespace Thorlabs.QEPAS.CH4.ViewModels
             _dataSeriesHumidity.Append(x, data.AH_ADM);
             ShowGasConditions(data.Pr, data.Flow, data.AH_ADM);
 
-            _device.DeviceAlertService.UpdateValue(data.c1);
+            PostToUIThread(() => _device.DeviceAlertService.UpdateValue(data.c1));
             lock (_logLock)
             {
                 if (_logWriter != null && _logDataPicker.Pick())

@@ -75,7 +75,8 @@ namespace Thorlabs.QEPAS.CH4
         }
 
         /// <summary>
-        /// Stops polling and closes the log files, then gives the device up.
+        /// Stops polling and closes the log files, then gives the device up; a release that fails,
+        /// as after a lost link, is logged and the handle is closed all the same.
         /// </summary>
         public void Close()
         {
@@ -84,10 +85,11 @@ namespace Thorlabs.QEPAS.CH4
             {
                 QEPAS_CH4.ReleaseOccupy();
             }
-            finally
+            catch (Exception e)
             {
-                QEPAS_CH4.Close();
+                _logger.Log("Failed to release the device.", e);
             }
+            QEPAS_CH4.Close();
         }
 
         #region Settings

@@ -134,6 +134,7 @@ typedef struct {
     int have_c1;
     uint32_t rng;
     int fail_calls, hang_ms;
+    int handles;                /* open handles on the device */
 } Device;
 
 typedef struct {
@@ -506,6 +507,7 @@ static void *open_device(int dev, int via_socket)
     h->dev = dev;
     h->via_socket = via_socket;
     h->tcp_timeout_ms = 5000;
+    g_devices[dev].handles++;
     return h;
 }
 
@@ -546,6 +548,8 @@ void QEPAS_close_handle(void *handle)
     if (h == NULL)
         return;
     pthread_mutex_lock(&g_lock);
+    if (handle_ok(h))
+        g_devices[h->dev].handles--;
     h->magic = 0;
     pthread_mutex_unlock(&g_lock);
     free(h);
@@ -1046,7 +1050,8 @@ int QEPAS_SetDHCPStatus(void *handle, int dhcp)
 
 /*
  * The next failCalls commands on the device with serial number sn return -1 (link lost), and
- * the next command first sleeps hangMs milliseconds. Returns 0, or -1 for an unknown sn.
+ * the next command first sleeps hangMs milliseconds. Returns the number of handles open on the
+ * device, or -1 for an unknown sn.
  */
 int QEPAS_SimulateFault(const char *sn, int failCalls, int hangMs)
 {
@@ -1056,7 +1061,7 @@ int QEPAS_SimulateFault(const char *sn, int failCalls, int hangMs)
         if (strcmp(g_devices[i].sn, sn) == 0) {
             g_devices[i].fail_calls = failCalls > 0 ? failCalls : 0;
             g_devices[i].hang_ms = hangMs > 0 ? hangMs : 0;
-            return done(0);
+            return done(g_devices[i].handles);
         }
     return done(-1);
 }

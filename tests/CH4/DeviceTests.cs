@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Thorlabs.QEPAS.CH4;
 using Thorlabs.QEPAS.CH4.Hardware;
 using Thorlabs.QEPAS.CH4.Services;
@@ -125,6 +126,22 @@ namespace Thorlabs.QEPAS.Tests.CH4
             Simulator.QEPAS_SimulateFault(Simulator.SN1, 1, 0);
 
             Assert.Throws<AbortException>(() => qepasCh4.Status());
+        }
+
+        [Fact]
+        public void Closing_a_device_whose_link_is_cut_returns_and_closes_its_handle()
+        {
+            var entry = _simulator.Entry;
+            var device = (CH4Device)entry.OpenViaUSB(entry.List()[0], "cut");
+            var timedOut = new ManualResetEventSlim();
+            device.QEPAS_CH4.TimeOut += (s, e) => timedOut.Set();
+            Simulator.QEPAS_SimulateFault(Simulator.SN1, 1000000, 0);
+            Assert.True(timedOut.Wait(10000));
+
+            device.Close();
+
+            // Lifting the fault gives the number of handles still open on the device.
+            Assert.Equal(0, Simulator.QEPAS_SimulateFault(Simulator.SN1, 0, 0));
         }
 
         [Fact]

@@ -262,6 +262,9 @@ namespace Thorlabs.QEPAS.CH4.ViewModels
         public void Close()
         {
             _isMeasuring = false;
+            // A closed screen shows no alerts of the connection.
+            _qepasCh4.TimeOut -= QEPAS_CH4_TimeOut;
+            _qepasCh4.Reconnected -= QEPAS_CH4_Reconnected;
             // A reconnect loop would otherwise hold the device lock for ever.
             _qepasCh4.StopReconnect = true;
             _pollingService.Stop();

@@ -60,6 +60,9 @@ namespace Telerik.Windows.Controls
                     Width = double.IsNaN(Width) ? double.NaN : Width,
                     Height = double.IsNaN(Height) ? double.NaN : Height
                 };
+                // The size is the window's outer size: the element fills the client area within it.
+                ClearValue(WidthProperty);
+                ClearValue(HeightProperty);
                 if (Owner != null && Owner.IsLoaded)
                 {
                     _host.Owner = Owner;

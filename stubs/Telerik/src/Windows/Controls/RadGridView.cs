@@ -2,6 +2,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using Telerik.Windows.Controls.GridView;
 
 namespace Telerik.Windows.Controls
@@ -12,6 +13,15 @@ namespace Telerik.Windows.Controls
     public class RadGridView : DataGrid
     {
         public event EventHandler<GridViewCellValidatingEventArgs> CellValidating;
+
+        /// <summary>
+        /// The user may add rows: the DataGrid's CanUserAddRows.
+        /// </summary>
+        public bool CanUserInsertRows
+        {
+            get { return CanUserAddRows; }
+            set { CanUserAddRows = value; }
+        }
 
         public void ScrollIntoViewAsync(object item, Action<FrameworkElement> scrollFinishedCallback)
         {
@@ -34,6 +44,18 @@ namespace Telerik.Windows.Controls
                 }
             }
             base.OnCellEditEnding(e);
+        }
+    }
+
+    /// <summary>
+    /// A column of text whose DataMemberBinding is the DataGrid column's Binding.
+    /// </summary>
+    public class GridViewDataColumn : DataGridTextColumn
+    {
+        public Binding DataMemberBinding
+        {
+            get { return (Binding)Binding; }
+            set { Binding = value; }
         }
     }
 }

@@ -141,7 +141,6 @@ typedef struct {
     unsigned magic, id, generation;
     int dev;
     int via_socket;
-    int tcp_timeout_ms;
     int error_count;
     char errors[MAX_ERRORS][ERROR_LEN];
 } Handle;
@@ -506,7 +505,6 @@ static void *open_device(int dev, int via_socket)
     h->generation = g_generation;
     h->dev = dev;
     h->via_socket = via_socket;
-    h->tcp_timeout_ms = 5000;
     g_devices[dev].handles++;
     return h;
 }
@@ -576,7 +574,6 @@ int QEPAS_SetTCPTimeout(void *handle, int millisecond)
     COMMAND(0);
     if (millisecond < 500 || millisecond > 30000)
         return done(-3);
-    h->tcp_timeout_ms = millisecond;
     return done(0);
 }
 
@@ -958,7 +955,7 @@ int QEPAS_Periphery(void *handle, PeripheryData *data)
 
 /* ---- network settings ---- */
 
-/* Reads count numbers of 0..255 separated by ',' (as QEPAS_CH4 sends them) or '.' or '/'. */
+/* Reads count numbers of 0..255 separated by ',', the only form that QEPAS_CH4 sends. */
 static int parse_numbers(const char *text, unsigned *v, int count)
 {
     int i;
@@ -967,7 +964,7 @@ static int parse_numbers(const char *text, unsigned *v, int count)
         if (text == NULL || *text < '0' || *text > '9')
             return -1;
         v[i] = (unsigned)strtoul(text, &end, 10);
-        if (v[i] > 255 || (i < count - 1 && *end != ',' && *end != '.' && *end != '/'))
+        if (v[i] > 255 || (i < count - 1 && *end != ','))
             return -1;
         text = end + (i < count - 1);
     }

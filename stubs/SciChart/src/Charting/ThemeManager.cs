@@ -22,16 +22,6 @@ namespace SciChart.Charting
             _themes[name] = theme;
         }
 
-        public static string GetTheme(DependencyObject element)
-        {
-            return (string)element.GetValue(ThemeProperty);
-        }
-
-        public static void SetTheme(DependencyObject element, string value)
-        {
-            element.SetValue(ThemeProperty, value);
-        }
-
         private static void OnThemeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (d is FrameworkElement element)

@@ -4,11 +4,9 @@
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 
 namespace SciChart.Charting.Visuals
 {
-    [ContentProperty(nameof(RenderableSeries))]
     public class SciChartSurface : Control
     {
         public ObservableCollection<object> RenderableSeries { get; } = new ObservableCollection<object>();

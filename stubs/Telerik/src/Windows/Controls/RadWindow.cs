@@ -8,7 +8,6 @@ namespace Telerik.Windows.Controls
 {
     public class WindowClosedEventArgs : EventArgs
     {
-        public bool? DialogResult { get; set; }
     }
 
     /// <summary>
@@ -83,7 +82,7 @@ namespace Telerik.Windows.Controls
             // The content is detached so that a later Show builds a new host around it.
             _host.Content = null;
             _host = null;
-            Closed?.Invoke(this, new WindowClosedEventArgs { DialogResult = DialogResult });
+            Closed?.Invoke(this, new WindowClosedEventArgs());
         }
     }
 }

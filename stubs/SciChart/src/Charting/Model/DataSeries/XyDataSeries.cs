@@ -38,11 +38,6 @@ namespace SciChart.Charting.Model.DataSeries
             get { lock (_lock) { return _yValues.Count == 0 ? null : (IComparable)_yValues[_yValues.Count - 1]; } }
         }
 
-        public IComparable XMin
-        {
-            get { lock (_lock) { return Extreme(_xValues, -1); } }
-        }
-
         public IComparable XMax
         {
             get { lock (_lock) { return Extreme(_xValues, 1); } }

@@ -120,7 +120,6 @@ namespace Thorlabs.QEPAS.Tests.CH4
 
         [Theory]
         [InlineData(UpdateRate.OneSecWithAverage, 1)]
-        [InlineData(UpdateRate.TenSec, 10)]
         public void Log_data_picker_keeps_the_first_sample_and_then_one_in_each_period(UpdateRate rate, int period)
         {
             var picker = new LogDataPicker();

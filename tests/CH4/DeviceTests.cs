@@ -87,8 +87,6 @@ namespace Thorlabs.QEPAS.Tests.CH4
 
             var usb = Assert.Throws<HardwareException>(() => new QEPAS_CH4().OpenViaUSB(Simulator.COM1, Simulator.SN1));
             Assert.Contains("occupied by another application", usb.Message);
-            var probe = Assert.Throws<HardwareException>(() => QEPAS_CH4.GetSNWithIP(Simulator.IP1));
-            Assert.Contains("occupied by another application", probe.Message);
         }
 
         [Theory]

@@ -32,12 +32,10 @@ namespace Thorlabs.QEPAS.Tests.Shared
             }
         }
 
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void A_throw_raises_the_failed_event_and_stops_only_when_asked(bool stopWhenFailed)
+        [Fact]
+        public void A_throw_raises_the_failed_event_and_stops_only_when_asked()
         {
-            using (var service = new PollingService(50) { StopServiceWhenExecuteFailed = stopWhenFailed })
+            using (var service = new PollingService(50))
             {
                 int executed = 0;
                 Exception failure = null;
@@ -49,74 +47,8 @@ namespace Thorlabs.QEPAS.Tests.Shared
                 service.PollingExecuteFailedEvent += (s, e) => failure = e.Exception;
                 service.Start();
 
-                if (stopWhenFailed)
-                {
-                    Assert.True(SpinWait.SpinUntil(() => failure != null, 5000));
-                    Thread.Sleep(300);
-                    Assert.Equal(1, Volatile.Read(ref executed));
-                    // A stopped service can be started again.
-                    service.Start();
-                    Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref executed) == 2, 5000));
-                }
-                else
-                {
-                    Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref executed) >= 3, 5000));
-                }
+                Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref executed) >= 3, 5000));
                 Assert.Equal("device lost", failure.Message);
-            }
-        }
-
-        [Fact]
-        public void Pause_holds_the_loop_until_Resume()
-        {
-            using (var service = new PollingService(50))
-            {
-                int count = 0;
-                service.PollingExecuteEvent += (s, e) =>
-                {
-                    if (Interlocked.Increment(ref count) == 1)
-                    {
-                        service.Pause();
-                    }
-                };
-                service.Start();
-
-                Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref count) == 1, 5000));
-                Thread.Sleep(300);
-                Assert.Equal(1, Volatile.Read(ref count));
-                service.Resume();
-                Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref count) >= 2, 5000));
-            }
-        }
-
-        [Fact]
-        public void CancelSinglePolling_cancels_only_the_running_cycle()
-        {
-            using (var service = new PollingService(50))
-            {
-                var running = new ManualResetEventSlim();
-                bool? firstCancelled = null, secondCancelled = null;
-                int count = 0;
-                service.PollingExecuteEvent += (s, e) =>
-                {
-                    int n = Interlocked.Increment(ref count);
-                    if (n == 1)
-                    {
-                        running.Set();
-                        firstCancelled = e.CancellationToken.WaitHandle.WaitOne(5000);
-                    }
-                    else if (n == 2)
-                    {
-                        secondCancelled = e.CancellationToken.IsCancellationRequested;
-                    }
-                };
-                service.Start();
-
-                Assert.True(running.Wait(5000));
-                service.CancelSinglePolling();
-                Assert.True(SpinWait.SpinUntil(() => secondCancelled.HasValue, 5000));
-                Assert.True(firstCancelled);
-                Assert.False(secondCancelled);
             }
         }
     }

@@ -61,7 +61,8 @@ namespace Thorlabs.QEPAS.Tests.CH4
             config.LowAlertLimit = 10;
             config.HighClearLimit = 90;
             config.LowClearLimit = 20;
-            config.LoggingFilePath = "/tmp/qepas-logs";
+            string logs = Path.Combine(Path.GetTempPath(), "qepas-logs");
+            config.LoggingFilePath = logs;
             var file = Path.Combine(Path.GetTempPath(), "qepas-settings-" + Guid.NewGuid() + ".xml");
             device.ExportSettings(file);
 
@@ -71,11 +72,11 @@ namespace Thorlabs.QEPAS.Tests.CH4
             config.IsHighSensitivity = false;
             config.AlertMode = AlertService.AlertMode.Low;
             config.LowAlertLimit = 200;
-            config.LoggingFilePath = "/tmp/other";
+            config.LoggingFilePath = Path.Combine(Path.GetTempPath(), "other");
             device.ImportSettings(file);
             File.Delete(file);
 
-            Assert.Equal((UpdateRate.TenSec, 1, false, true, AlertService.AlertMode.Both, "/tmp/qepas-logs"),
+            Assert.Equal((UpdateRate.TenSec, 1, false, true, AlertService.AlertMode.Both, logs),
                 (config.UpdateRate, config.O2Idx, config.IsAutoRange, config.IsHighSensitivity, config.AlertMode, config.LoggingFilePath));
             Assert.Equal((100f, 90f, 10f, 20f), (config.HighAlertLimit, config.HighClearLimit, config.LowAlertLimit, config.LowClearLimit));
         }

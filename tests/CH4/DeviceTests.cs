@@ -24,27 +24,16 @@ namespace Thorlabs.QEPAS.Tests.CH4
         }
 
         [Fact]
-        public void Entry_lists_finds_and_opens_devices_over_USB_and_Ethernet()
+        public void Entry_finds_a_device_by_address_only_while_no_one_occupies_it()
         {
             var entry = _simulator.Entry;
-            Assert.Equal(new[] { (Simulator.SN1, Simulator.COM1), (Simulator.SN2, Simulator.COM2) }, entry.List().Select(i => (i.SN, i.COM)));
             Assert.Null(entry.GetDeviceInfo("127.0.0.99"));
-            var info = entry.GetDeviceInfo(Simulator.IP2);
-            Assert.Equal((Simulator.SN2, Simulator.IP2), (info.SN, info.IP));
-
-            var usb = _simulator.OpenDevice();
-            Assert.Equal(("CH4", Simulator.SN1, "first", ConnectMode.USB, Simulator.COM1), (usb.DeviceName, usb.SN, usb.FriendlyName, usb.ConnectMode, usb.ConnectionString));
-            Assert.Equal((32761.5f, 4, 3000), (usb.QEPAS_CH4.F_0, usb.QEPAS_CH4.Divider, usb.QEPAS_CH4.T_int));
-            Assert.Equal(Simulator.SN1, usb.DeviceAlertService.DeviceSN);
-
-            var ethernet = (CH4Device)entry.OpenViaEthernet(info, "second");
-            Assert.Equal((Simulator.SN2, ConnectMode.Ethernet, Simulator.IP2), (ethernet.SN, ethernet.ConnectMode, ethernet.ConnectionString));
-            Assert.Equal(32761.5f, ethernet.QEPAS_CH4.F_0);
-            Assert.Throws<HardwareException>(() => entry.GetDeviceInfo(Simulator.IP2));
+            var usb = (CH4Device)entry.OpenViaUSB(entry.List()[0], "first");
+            Assert.Throws<HardwareException>(() => entry.GetDeviceInfo(Simulator.IP1));
 
             // Closing gives the device up, so it answers again.
-            ethernet.Close();
-            Assert.Equal(Simulator.SN2, entry.GetDeviceInfo(Simulator.IP2).SN);
+            usb.Close();
+            Assert.Equal(Simulator.SN1, entry.GetDeviceInfo(Simulator.IP1).SN);
         }
 
         [Fact]

@@ -47,19 +47,19 @@ namespace Thorlabs.QEPAS.Tests.CH4Session
         }
 
         /// <summary>
-        /// Opens the analyser with the given configuration of the stand-in, and waits until it has
-        /// warmed up.
+        /// Opens the analyser with the given configuration and warm-up of the stand-in, and waits
+        /// until the screen shows the given state.
         /// </summary>
-        private MainContentViewModel Open(string config = "")
+        private MainContentViewModel Open(string config = "", string warmUpSeconds = "1", HardwareState state = HardwareState.Idle)
         {
             TestEnvironment.SetNativeEnvironment("QEPAS_SIMULATED_DEVICES", SN + ",COM51,127.0.0.51");
-            TestEnvironment.SetNativeEnvironment("QEPAS_SIMULATED_WARMUP_S", "1");
+            TestEnvironment.SetNativeEnvironment("QEPAS_SIMULATED_WARMUP_S", warmUpSeconds);
             TestEnvironment.SetNativeEnvironment("QEPAS_SIMULATED_CONFIG", config);
             _entry.Init(false);
             _device = (CH4Device)_entry.OpenViaUSB(_entry.List()[0], "session");
             var vm = _device.MainContentViewModel;
             vm.ConfigViewModel.LoggingFilePath = _folder;
-            WaitFor(() => vm.HardwareState == HardwareState.Idle);
+            WaitFor(() => vm.HardwareState == state);
             return vm;
         }
 
@@ -116,6 +116,28 @@ namespace Thorlabs.QEPAS.Tests.CH4Session
             WaitFor(() => vm.HardwareState == HardwareState.Idle);
             Assert.Equal(HardwareState.Idle, vm.ConfigViewModel.HardwareState);
             Assert.True(vm.StartMeasurementCommand.CanExecute());
+        }
+
+        [Fact]
+        public void Skip_warm_up_ends_the_warm_up()
+        {
+            var vm = Open(warmUpSeconds: "600", state: HardwareState.Warmup);
+
+            _device.SkipWarmUpCommand.Execute(null);
+
+            WaitFor(() => vm.HardwareState == HardwareState.Idle);
+        }
+
+        [Fact]
+        public void Purge_starts_purging_and_a_second_Purge_returns_to_idle()
+        {
+            var vm = Open();
+
+            vm.PurgeCommand.Execute();
+            WaitFor(() => vm.HardwareState == HardwareState.Purge);
+            vm.PurgeCommand.Execute();
+
+            WaitFor(() => vm.HardwareState == HardwareState.Idle);
         }
 
         [Fact]

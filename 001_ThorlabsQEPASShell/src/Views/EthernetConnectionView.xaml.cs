@@ -43,9 +43,9 @@ public partial class EthernetConnectionView : UserControl
     {
         var dataControl = sender as RadGridView;
 
-        // Delete publishes the selected row, which may be null, and RemoveIPDeviceEvent
-        // subscribers perform the actual removal.
-        if (e.Key is Key.Delete)
+        // Delete outside a cell's text editor publishes the selected row, which may be null, and
+        // RemoveIPDeviceEvent subscribers perform the actual removal.
+        if (e.Key is Key.Delete && e.OriginalSource is not TextBox)
         {
             var selectItem = dataControl.SelectedItem;
 

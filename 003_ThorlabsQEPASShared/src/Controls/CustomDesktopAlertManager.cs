@@ -16,10 +16,12 @@ namespace Thorlabs.QEPAS.Shared.Controls
             {
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
+                    // Attached before the alert is shown, so that an alert closed at once still
+                    // releases the wait.
+                    alert.Closed += DesktopAlertClosed;
                     base.ShowAlert(alert, useAnimations);
                 });
 
-                alert.Closed += DesktopAlertClosed;
                 // Released by DesktopAlertClosed.
                 alert.ResetEvent.WaitOne();
                 return alert.DesktopAlertResult;

@@ -33,12 +33,12 @@ namespace Thorlabs.QEPAS.Tests.CH4
         /// <summary>
         /// 1, 3, 5 ppm at 0, 1 and 2 s with a NaN break after each of the first two readings.
         /// </summary>
-        private static XyDataSeries<TimeSpan, float> Series(float first = 1)
+        private static XyDataSeries<TimeSpan, float> Series(float first = 1, float? second = null)
         {
             var series = new XyDataSeries<TimeSpan, float>();
             series.Append(TimeSpan.Zero, first);
             series.Append(TimeSpan.FromMilliseconds(5), float.NaN);
-            series.Append(TimeSpan.FromSeconds(1), first + 2);
+            series.Append(TimeSpan.FromSeconds(1), second ?? first + 2);
             series.Append(TimeSpan.FromMilliseconds(1005), float.NaN);
             series.Append(TimeSpan.FromSeconds(2), first + 4);
             return series;
@@ -66,15 +66,20 @@ namespace Thorlabs.QEPAS.Tests.CH4
             var start = new DateTime(2024, 1, 2, 3, 4, 5);
             var file = Path.Combine(_folder, "statistics.csv");
 
+            // Before any statistics the summary is written at its defaults.
+            new StatisticsService(Series()).Export(start, file);
+            Assert.Equal("0,0,0,0,0,2024-01-02 03:04:05.000", File.ReadAllLines(file)[1]);
+
             service.Export(start, file);
             Assert.Equal(new[] { "Min,Max,Mean,StdDev,Slope,StartTime", "3,5,4," + (float)Math.Sqrt(2) + ",0.002,2024-01-02 03:04:05.000", "",
                 "Time(ms from the start time),CH4 Concentration(ppm)", "1000,3", "2000,5" }, File.ReadAllLines(file));
 
-            // Pressure 760 Torr, flow 50 sccm and humidity 200..204 ppm, with the same NaN breaks.
-            service.Export(Series(760), Series(50), Series(200), start, file, PressureUnit.hPa, FlowUnit.mlpermin);
+            // Pressure 760 Torr with no value at 1 s, flow 50 sccm and humidity 200..204 ppm, with
+            // the same NaN breaks: each row keeps the values of its own time.
+            service.Export(Series(760, float.NaN), Series(50), Series(200), start, file, PressureUnit.hPa, FlowUnit.mlpermin);
             var lines = File.ReadAllLines(file);
             Assert.Equal("Time(ms from the start time),CH4_Concentration(ppm),Pressure(hPa),Flow(ml/min),Water_Concentration(ppm)", lines[3]);
-            Assert.Equal(new[] { "1000,3," + 762 * 101325d / 76000 + ",52,202", "2000,5," + 764 * 101325d / 76000 + ",54,204" }, lines.Skip(4));
+            Assert.Equal(new[] { "1000,3,NaN,52,202", "2000,5," + 764 * 101325d / 76000 + ",54,204" }, lines.Skip(4));
         }
 
         private string WriteLog(string deviceName)

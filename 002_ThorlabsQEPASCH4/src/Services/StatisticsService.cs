@@ -31,7 +31,7 @@ namespace Thorlabs.QEPAS.CH4.Services
         /// <summary>
         /// Current statistics data
         /// </summary>
-        private StatisticsData _currentStatisticsData;
+        private StatisticsData _currentStatisticsData = new StatisticsData();
         #endregion
 
         #region property
@@ -72,17 +72,18 @@ namespace Thorlabs.QEPAS.CH4.Services
         private XyDataSeries<TimeSpan, Single> GetDataSeriresWithNoNAN( XyDataSeries<TimeSpan, Single> dataSeries = null )
 		{
             // A null argument means the service's own series, so the exports can reuse this for
-            // their extra series.
+            // their extra series, which hold a point for each point of the service's own series.
             if (dataSeries == null)
             {
                 dataSeries = _dataSeries;
 			}
-            // Returns a new series; the source series is never modified. Points with NaN Y are
-            // dropped, so indexes in the result no longer match the source.
+            // Returns a new series; the source series is never modified. Points where the
+            // service's own series has NaN Y are dropped, so indexes in the result no longer match
+            // the source but an extra series lines up with the filtered own series.
             XyDataSeries<TimeSpan, Single> tempDataSeries = new XyDataSeries<TimeSpan, Single>();
 			for ( var i = 0; i < dataSeries.Count; i++ )
 			{
-				if ( float.IsNaN( dataSeries.YValues[i] ) == false )
+				if ( float.IsNaN( _dataSeries.YValues[i] ) == false )
 				{
 					tempDataSeries.Append( dataSeries.XValues[i], dataSeries.YValues[i] );
 				}
@@ -216,7 +217,7 @@ namespace Thorlabs.QEPAS.CH4.Services
 			statisticsData.Max = maxValue;
 
 			// Kept so the exports write the summary of the most recent Statistic call; an export
-			// before any call leaves these fields at their defaults.
+			// before any call writes these fields at their defaults.
 			_currentStatisticsData = statisticsData;
 			return statisticsData;
 		}
@@ -281,9 +282,9 @@ namespace Thorlabs.QEPAS.CH4.Services
                         {
                             return;
                         }
-                        // The pressure, flow and humidity series are each filtered for NaN on
-                        // their own, so index i lines up with the concentration series only while
-                        // all four share the same points and NaN positions.
+                        // The pressure, flow and humidity series are filtered at the concentration
+                        // series' NaN points, so index i lines up with it while all four share the
+                        // same points; a NaN of their own is written as NaN.
                         double pressure = pressureUnit.GetPressureUnitValuebyTorrUnitValue(dataSeriresWithOutNANPressure.YValues[i]);
                         double flow = flowUnit.GetFlowUnitValuebySccmUnitValue(dataSeriresWithOutNANFlow.YValues[i]);
                         stream.WriteLine(string.Format("{0},{1},{2},{3},{4}", (ulong)dataSeriresWithOutNAN.XValues[i].TotalMilliseconds, dataSeriresWithOutNAN.YValues[i], pressure, flow, dataSeriresWithOutNANHumidity.YValues[i]));

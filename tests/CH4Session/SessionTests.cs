@@ -208,7 +208,7 @@ namespace Thorlabs.QEPAS.Tests.CH4Session
 
             string[] lines = File.ReadAllLines(Directory.GetFiles(_folder, SN + "_*_alert.csv").Single());
             Assert.Equal("Mode,Low alert limit,Low clear limit,High alert limit,High clear limit", lines[0]);
-            Assert.Equal($"Both,1,{1.5f},5,4", lines[1]);
+            Assert.Equal("Both,1,1.5,5,4", lines[1]);
         }
 
         [Fact]

@@ -321,12 +321,12 @@ namespace Thorlabs.QEPAS.CH4.Services
             if (_alertMode != AlertMode.High)
             {
                 header += ",Low alert limit,Low clear limit";
-                value += $",{_lowAlertLimit},{_lowClearLimit}";
+                value += FormattableString.Invariant($",{_lowAlertLimit},{_lowClearLimit}");
             }
             if (_alertMode != AlertMode.Low)
             {
                 header += ",High alert limit,High clear limit";
-                value += $",{_highAlertLimit},{_highClearLimit}";
+                value += FormattableString.Invariant($",{_highAlertLimit},{_highClearLimit}");
             }
 
             _streamWriter.WriteLine(header);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 
 using Thorlabs.QEPAS.Shared.Common;
@@ -235,7 +236,7 @@ namespace Thorlabs.QEPAS.CH4.Services
                 {
                     XyDataSeries<TimeSpan, Single> dataSeriresWithOutNAN = this.GetDataSeriresWithNoNAN();
                     stream.WriteLine( "Min,Max,Mean,StdDev,Slope,StartTime" );
-                    stream.WriteLine( string.Format( "{0},{1},{2},{3},{4},{5}", _currentStatisticsData.Min, _currentStatisticsData.Max, _currentStatisticsData.Mean, _currentStatisticsData.StdDev, _currentStatisticsData.Slope, startTime.ToString("yyyy-MM-dd HH:mm:ss.fff") ) );
+                    stream.WriteLine( string.Format( CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5}", _currentStatisticsData.Min, _currentStatisticsData.Max, _currentStatisticsData.Mean, _currentStatisticsData.StdDev, _currentStatisticsData.Slope, startTime.ToString("yyyy-MM-dd HH:mm:ss.fff") ) );
                     stream.WriteLine( "" );
                     stream.WriteLine( "Time(ms from the start time),CH4 Concentration(ppm)" );
                     var size = dataSeriresWithOutNAN.Count;
@@ -251,7 +252,7 @@ namespace Thorlabs.QEPAS.CH4.Services
                             // and closed.
                             return;
                         }
-                        stream.WriteLine( string.Format( "{0},{1}", (ulong)dataSeriresWithOutNAN.XValues[i].TotalMilliseconds, dataSeriresWithOutNAN.YValues[i] ) );
+                        stream.WriteLine( string.Format( CultureInfo.InvariantCulture, "{0},{1}", (ulong)dataSeriresWithOutNAN.XValues[i].TotalMilliseconds, dataSeriresWithOutNAN.YValues[i] ) );
                     }
                 }
             }
@@ -268,7 +269,7 @@ namespace Thorlabs.QEPAS.CH4.Services
                     XyDataSeries<TimeSpan, Single> dataSeriresWithOutNANFlow = this.GetDataSeriresWithNoNAN(dataSeriesFlow);
                     XyDataSeries<TimeSpan, Single> dataSeriresWithOutNANHumidity = this.GetDataSeriresWithNoNAN(dataSeriesHumidity);
                     stream.WriteLine("Min,Max,Mean,StdDev,Slope,StartTime");
-                    stream.WriteLine(string.Format("{0},{1},{2},{3},{4},{5}", _currentStatisticsData.Min, _currentStatisticsData.Max, _currentStatisticsData.Mean, _currentStatisticsData.StdDev, _currentStatisticsData.Slope, startTime.ToString("yyyy-MM-dd HH:mm:ss.fff")));
+                    stream.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5}", _currentStatisticsData.Min, _currentStatisticsData.Max, _currentStatisticsData.Mean, _currentStatisticsData.StdDev, _currentStatisticsData.Slope, startTime.ToString("yyyy-MM-dd HH:mm:ss.fff")));
                     stream.WriteLine("");
                     stream.WriteLine("Time(ms from the start time),CH4_Concentration(ppm),Pressure(" + pressureUnit.ToDisplayString() + "),Flow(" + flowUnit.ToDisplayString() + "),Water_Concentration(ppm)");
                     var size = dataSeriresWithOutNAN.Count;
@@ -287,7 +288,7 @@ namespace Thorlabs.QEPAS.CH4.Services
                         // same points; a NaN of their own is written as NaN.
                         double pressure = pressureUnit.GetPressureUnitValuebyTorrUnitValue(dataSeriresWithOutNANPressure.YValues[i]);
                         double flow = flowUnit.GetFlowUnitValuebySccmUnitValue(dataSeriresWithOutNANFlow.YValues[i]);
-                        stream.WriteLine(string.Format("{0},{1},{2},{3},{4}", (ulong)dataSeriresWithOutNAN.XValues[i].TotalMilliseconds, dataSeriresWithOutNAN.YValues[i], pressure, flow, dataSeriresWithOutNANHumidity.YValues[i]));
+                        stream.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4}", (ulong)dataSeriresWithOutNAN.XValues[i].TotalMilliseconds, dataSeriresWithOutNAN.YValues[i], pressure, flow, dataSeriresWithOutNANHumidity.YValues[i]));
                     }
                 }
             }

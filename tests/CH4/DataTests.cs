@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using SciChart.Charting.Model.DataSeries;
@@ -82,13 +83,13 @@ namespace Thorlabs.QEPAS.Tests.CH4
             Assert.Equal(new[] { "1000,3,NaN,52,202", "2000,5," + 764 * 101325d / 76000 + ",54,204" }, lines.Skip(4));
         }
 
-        private string WriteLog(string deviceName)
+        private string WriteLog(string deviceName, string first = "1")
         {
             var file = Path.Combine(_folder, deviceName + ".csv");
             File.WriteAllLines(file, new[]
             {
                 "QEPAS log, started 2024-01-02 03:04:05", deviceName + ",M00000001,s1,1 s,Ambient", "Time,CH4", "yyyy-MM-dd HH:mm:ss.fff,ppm",
-                "2024-01-02 03:04:05.000,1", "Pause for laser to be settled down,",
+                "2024-01-02 03:04:05.000," + first, "Pause for laser to be settled down,",
                 "2024-01-02 03:04:06.000,3", "Pause for gathering peak tracker data,",
                 "2024-01-02 03:04:07.000,5"
             });
@@ -115,6 +116,18 @@ namespace Thorlabs.QEPAS.Tests.CH4
             vm.RefreshCommand.Execute();
             Assert.Equal(4f, vm.StatisticsData.Mean);
             Assert.True(vm.StatisticsExportCommand.CanExecute());
+
+            // The file's decimal point is read as such where the culture uses a decimal comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(1.5f, new LoggedDataViewModel(WriteLog("CH4", "1.5")).DataSeriesCH4.YValues[0]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -214,10 +214,11 @@ namespace Thorlabs.QEPAS.CH4.ViewModels
                             };
                             continue;
                         };
-                        // Timestamps must match this exact format in the invariant culture; any
-                        // other form throws and the whole load fails through the catch below.
+                        // Timestamps must match this exact format in the invariant culture, in which
+                        // the values are also read; any other form throws and the whole load fails
+                        // through the catch below.
                         DateTime timestamp = DateTime.ParseExact(timestampString, "yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
-                        float value = float.Parse(valueString);
+                        float value = float.Parse(valueString, CultureInfo.InvariantCulture);
 
                         if (firstRecord == false)
                         {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Prism.Events;
 using Thorlabs.QEPAS.CH4;
@@ -65,7 +66,17 @@ namespace Thorlabs.QEPAS.Tests.Shell
             Assert.Equal(new[] { second }, ethernet.IPDevices);
             ethernet.SelectedIPDevice = second;
 
-            Assert.True(window.Connect());
+            // The device's decimal points are read as such where the culture uses a decimal comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.True(window.Connect());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             _device = (CH4Device)window.Device;
             Assert.Equal((Simulator.SN2, "second", ConnectMode.Ethernet, Simulator.IP2), (_device.SN, _device.FriendlyName, _device.ConnectMode, _device.ConnectionString));

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -335,8 +336,8 @@ namespace Thorlabs.QEPAS.CH4.Hardware
 
         /// <summary>
         /// Only float, int, uint and double are handled. Any other T returns default(T) without an
-        /// error. The TryParse calls use the current culture, so a decimal point in the device text
-        /// may parse differently on machines whose culture uses a decimal comma.
+        /// error. The TryParse calls use the invariant culture, so the decimal point of the device
+        /// text is read as such on machines whose culture uses a decimal comma.
         /// </summary>
         private static T ParseConfigFileParameterValue<T>(string parameterName, string valueStr)
         {
@@ -345,25 +346,25 @@ namespace Thorlabs.QEPAS.CH4.Hardware
             if (typeof(T) == typeof(float))
             {
                 float v;
-                isSucceeded = float.TryParse(valueStr, out v);
+                isSucceeded = float.TryParse(valueStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v);
                 result = (T)(object)v;
             }
             else if (typeof(T) == typeof(int))
             {
                 int v;
-                isSucceeded = int.TryParse(valueStr, out v);
+                isSucceeded = int.TryParse(valueStr, NumberStyles.Integer, CultureInfo.InvariantCulture, out v);
                 result = (T)(object)v;
             }
             else if (typeof(T) == typeof(uint))
             {
                 uint v;
-                isSucceeded = uint.TryParse(valueStr, out v);
+                isSucceeded = uint.TryParse(valueStr, NumberStyles.Integer, CultureInfo.InvariantCulture, out v);
                 result = (T)(object)v;
             }
             else if (typeof(T) == typeof(double))
             {
                 double v;
-                isSucceeded = double.TryParse(valueStr, out v);
+                isSucceeded = double.TryParse(valueStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v);
                 result = (T)(object)v;
             }
 

@@ -157,6 +157,7 @@ namespace Thorlabs.QEPAS.CH4.Hardware
                 {
                     var errorBuilder = new StringBuilder(1024);
                     CH4Wrapper.GetError(handler, errorBuilder, errorBuilder.Capacity);
+                    CH4Wrapper.ReleaseOccupy(handler);
                     throw new HardwareException($"Set or verify token failed. {errorBuilder}");
                 }
 
@@ -164,6 +165,7 @@ namespace Thorlabs.QEPAS.CH4.Hardware
                 {
                     var errorBuilder = new StringBuilder(1024);
                     CH4Wrapper.GetError(handler, errorBuilder, errorBuilder.Capacity);
+                    CH4Wrapper.ReleaseOccupy(handler);
                     throw new HardwareException($"Get device info return Error. The detail is followed:  {errorBuilder}");
                 }
 
@@ -266,13 +268,25 @@ namespace Thorlabs.QEPAS.CH4.Hardware
                 throw new HardwareException("Open with socket failed.");
             var result = CH4Wrapper.SetSocketTimeout(_handler, (int)_environmentVariable.ListTimeOut);
             if (result != 0)
+            {
+                CH4Wrapper.Close(_handler);
                 throw new HardwareException($"Set timeout before open failed. The error code is: {result}");
+            }
             if (CH4Wrapper.OccupyDevice(_handler) != 0)
-                throw new HardwareException("Occupy device failed. The detail is followed: " + GetError());
+            {
+                var error = GetError();
+                CH4Wrapper.Close(_handler);
+                throw new HardwareException("Occupy device failed. The detail is followed: " + error);
+            }
             // GetHashCode() acts as this instance's token. The same value is sent again on every
             // reconnect, so the device sees the same owner.
             if (CH4Wrapper.SetOrVerifyToken(_handler, GetHashCode()) != 0)
-                throw new HardwareException("Set or verify token failed. " + GetError());
+            {
+                var error = GetError();
+                CH4Wrapper.ReleaseOccupy(_handler);
+                CH4Wrapper.Close(_handler);
+                throw new HardwareException("Set or verify token failed. " + error);
+            }
             try
             {
                 ReadConfig();
@@ -284,8 +298,9 @@ namespace Thorlabs.QEPAS.CH4.Hardware
                 // failed open leaves nothing occupied from this side.
                 if (CH4Wrapper.ReleaseOccupy(_handler) == -1)
                 {
+                    var error = GetError();
                     CH4Wrapper.Close(_handler);
-                    throw new HardwareException(ex.Message + GetError());
+                    throw new HardwareException(ex.Message + error);
                 }
 
                 CH4Wrapper.Close(_handler);
@@ -312,9 +327,18 @@ namespace Thorlabs.QEPAS.CH4.Hardware
             if (_handler == IntPtr.Zero)
                 throw new HardwareException("Open with SN failed.");
             if (CH4Wrapper.OccupyDevice(_handler) != 0)
-                throw new HardwareException("Occupy device failed. The detail is followed: " + GetError());
+            {
+                var error = GetError();
+                CH4Wrapper.Close(_handler);
+                throw new HardwareException("Occupy device failed. The detail is followed: " + error);
+            }
             if (CH4Wrapper.SetOrVerifyToken(_handler, GetHashCode()) != 0)
-                throw new HardwareException("Set or verify token failed. " + GetError());
+            {
+                var error = GetError();
+                CH4Wrapper.ReleaseOccupy(_handler);
+                CH4Wrapper.Close(_handler);
+                throw new HardwareException("Set or verify token failed. " + error);
+            }
             try
             {
                 ReadConfig();
@@ -323,8 +347,9 @@ namespace Thorlabs.QEPAS.CH4.Hardware
             {
                 if (CH4Wrapper.ReleaseOccupy(_handler) == -1)
                 {
+                    var error = GetError();
                     CH4Wrapper.Close(_handler);
-                    throw new HardwareException(ex.Message + GetError());
+                    throw new HardwareException(ex.Message + error);
                 }
 
                 CH4Wrapper.Close(_handler);

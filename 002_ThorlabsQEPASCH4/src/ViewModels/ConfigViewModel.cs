@@ -319,9 +319,13 @@ namespace Thorlabs.QEPAS.CH4.ViewModels
                 var eve = new IsLogDataOnChangingArgs { Cancelled = false, NewValue = value };
                 IsLogDataOnChanging?.Invoke(this, eve);
 
-                // A cancelled change neither notifies the view nor raises IsLogDataOnChanged, so
-                // the bound control can keep showing the rejected value.
-                if (eve.Cancelled) return;
+                // A cancelled change does not raise IsLogDataOnChanged, and the re-raised
+                // notification makes a bound toggle return to the old value.
+                if (eve.Cancelled)
+                {
+                    OnPropertyChanged(nameof(IsLogDataOn));
+                    return;
+                }
 
                 SetProperty(ref _isLogDataOn, value);
                 IsLogDataOnChanged?.Invoke(this, value);

@@ -155,7 +155,7 @@ namespace Thorlabs.QEPAS.CH4.ViewModels
                 if (_highClearLimit > _highAlertLimit)
                 {
                     // The field is written directly, so the clamped clear limit is not sent to
-                    // AlertService.
+                    // AlertService; its SetHighAlertLimit above clamps its own the same way.
                     _highClearLimit = _highAlertLimit;
                     OnPropertyChanged(nameof(HighClearLimit));
                 }

@@ -17,7 +17,7 @@
 static pthread_mutex_t log_lock = PTHREAD_MUTEX_INITIALIZER;
 static char log_path[PATH_MAX];
 
-/* Names of LandetorLogLevel (004_TaldeTo/src/LandetorLog.cs). */
+/* Names of LandetorLogLevel (TaldeTo/src/LandetorLog.cs). */
 static const char *level_name(int level)
 {
     switch (level) {

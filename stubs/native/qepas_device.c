@@ -1,7 +1,7 @@
 /*
  * Stand-in for the native device command library QEPAS.CommandLibrary.dll: a simulated CH4
  * analyser, not the real library. Built here as a Linux shared object under the name that
- * 002_ThorlabsQEPASCH4/src/Hardware/CH4Wrapper.cs imports; written from that file's callers.
+ * Thorlabs.QEPAS.CH4/src/Hardware/CH4Wrapper.cs imports; written from that file's callers.
  *
  * Environment (read with getenv; a .NET process must have them set before it starts):
  *   QEPAS_SIMULATED_DEVICES  "SN,COM,IP;SN,COM,IP" (read at QEPAS_Init); unset: M00000001,COM3,127.0.0.1

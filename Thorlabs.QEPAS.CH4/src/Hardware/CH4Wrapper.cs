@@ -380,7 +380,7 @@ namespace Thorlabs.QEPAS.CH4.Hardware
         /// width.
         /// </summary>
         [DllImport(dllName, EntryPoint = "QEPAS_GetDHCPStatus", CallingConvention = CallingConvention.Cdecl)]
-        public static extern int GetDHCP(IntPtr handler, out bool hdcp);
+        public static extern int GetDHCP(IntPtr handler, out bool dhcp);
         /// <summary>
         /// The address is sent as ANSI text exactly as the caller supplies it; nothing here checks
         /// its format.

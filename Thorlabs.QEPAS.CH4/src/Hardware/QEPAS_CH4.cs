@@ -153,7 +153,7 @@ namespace Thorlabs.QEPAS.CH4.Hardware
 
                 // The token here is the handle value cut down to an int, because this probe has no
                 // instance whose GetHashCode could serve as the token.
-                if (CH4Wrapper.SetOrVerifyToken(handler, (int)((IntPtr)handler).ToInt64()) != 0)
+                if (CH4Wrapper.SetOrVerifyToken(handler, (int)handler.ToInt64()) != 0)
                 {
                     var errorBuilder = new StringBuilder(1024);
                     CH4Wrapper.GetError(handler, errorBuilder, errorBuilder.Capacity);
@@ -205,7 +205,7 @@ namespace Thorlabs.QEPAS.CH4.Hardware
         public static string List()
         {
             var sb = new StringBuilder(1024);
-            if (CH4Wrapper.List(sb, 1024) <= 0)
+            if (CH4Wrapper.List(sb, sb.Capacity) <= 0)
                 return "";
             return sb.ToString();
         }
@@ -505,10 +505,10 @@ namespace Thorlabs.QEPAS.CH4.Hardware
                             _handler = IntPtr.Zero;
                         }
 
-                        var usbList = new CH4DeviceEntry();
+                        var deviceEntry = new CH4DeviceEntry();
                         // The device is looked up by serial number in a fresh listing, since the
                         // COM port may differ after the device reappears.
-                        var device = usbList.List().FirstOrDefault(d => d.SN == _sn);
+                        var device = deviceEntry.List().FirstOrDefault(d => d.SN == _sn);
                         if (device != null)
                         {
                             // Waits a short 250 ms before opening the newly listed port. Between
@@ -773,13 +773,13 @@ namespace Thorlabs.QEPAS.CH4.Hardware
         {
             // Starts from the type's default value, so the caller gets defaults only if the out
             // parameter is never written.
-            var period = PeripheryData.GetDefaultValue();
+            var peripheryData = PeripheryData.GetDefaultValue();
             ExecuteHardwareFunction(() =>
             {
-                CheckResult(() => CH4Wrapper.GetPeriphery(_handler, out period),
+                CheckResult(() => CH4Wrapper.GetPeriphery(_handler, out peripheryData),
                     "get periphery data");
             });
-            return period;
+            return peripheryData;
         }
 
         public FetchedData GetFetchedData()

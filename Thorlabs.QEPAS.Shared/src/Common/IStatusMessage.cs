@@ -2,7 +2,7 @@ using Thorlabs.QEPAS.Shared.Controls;
 
 namespace Thorlabs.QEPAS.Shared.Common
 {
-    public enum StatusChronergy
+    public enum StatusDuration
     {
         /// <summary>
         /// Once is shown a single time; Abiding repeats until RemoveMessageAbiding removes it.
@@ -15,7 +15,7 @@ namespace Thorlabs.QEPAS.Shared.Common
     {
         Status Status { get; }
 
-        StatusChronergy StatusChronergy { get; }
+        StatusDuration StatusDuration { get; }
 
         StatusMessage StatusMessage { get; }
     }

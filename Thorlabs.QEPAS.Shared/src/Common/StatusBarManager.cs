@@ -30,7 +30,7 @@ namespace Thorlabs.QEPAS.Shared.Common
             /// Never assigned, so it keeps the enum default, Once, and the rolling loop drops it
             /// after showing it.
             /// </summary>
-            public StatusChronergy StatusChronergy { get; }
+            public StatusDuration StatusDuration { get; }
 
             #endregion Public Properties
 
@@ -129,7 +129,7 @@ namespace Thorlabs.QEPAS.Shared.Common
                     StatusMessage = _linkNode.StatusMessage;
                     // Abiding messages stay in the ring; the tail just moves up behind the new
                     // head.
-                    if (StatusMessage.StatusChronergy == StatusChronergy.Abiding)
+                    if (StatusMessage.StatusDuration == StatusDuration.Abiding)
                     {
                         _tailNode = _linkNode;
                         _linkNode = _linkNode.Next;
@@ -206,7 +206,7 @@ namespace Thorlabs.QEPAS.Shared.Common
             {
                 // A Once message still waiting at the head is dropped, so the abiding message is
                 // shown in its place.
-                if (_linkNode != null && _linkNode.StatusMessage.StatusChronergy == StatusChronergy.Once)
+                if (_linkNode != null && _linkNode.StatusMessage.StatusDuration == StatusDuration.Once)
                 {
                     if(_linkNode == _tailNode)
                     {
@@ -247,7 +247,7 @@ namespace Thorlabs.QEPAS.Shared.Common
                     _sleeper.Awake();
                     // Clears the display only when it shows an abiding message; a Once message
                     // already on screen stays.
-                    if (StatusMessage != null && StatusMessage.StatusChronergy == StatusChronergy.Abiding)
+                    if (StatusMessage != null && StatusMessage.StatusDuration == StatusDuration.Abiding)
                     {
                         StatusMessage = null;
                     }

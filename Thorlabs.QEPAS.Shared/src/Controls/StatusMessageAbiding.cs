@@ -10,7 +10,7 @@ namespace Thorlabs.QEPAS.Shared.Controls
     {
         public Status Status { get; }
 
-        public StatusChronergy StatusChronergy => StatusChronergy.Abiding;
+        public StatusDuration StatusDuration => StatusDuration.Abiding;
 
         public StatusMessage StatusMessage { get; } = new StatusMessage();
 

@@ -112,7 +112,7 @@ namespace Thorlabs.QEPAS.CH4.Services
 			{
 				// Timestamps are truncated to whole milliseconds before summing.
 				sumTimeStamp += (ulong)dataSeriresWithOutNAN.XValues[i].TotalMilliseconds;
-				sumValue += (float)dataSeriresWithOutNAN.YValues[i];
+				sumValue += dataSeriresWithOutNAN.YValues[i];
 			}
 			// Mean time in float, so with large sums it keeps only about seven significant digits;
 			// e.g. 10,000,000 ms is held to about 1 ms.
@@ -125,11 +125,11 @@ namespace Thorlabs.QEPAS.CH4.Services
 			{
 				// Both deviations are taken as mean minus value; the signs cancel in the products,
 				// so the slope keeps its normal sign.
-				double timeStalp = mTimeStamp - (ulong)dataSeriresWithOutNAN.XValues[i].TotalMilliseconds;
-				double yValue = statisticsData.Mean - dataSeriresWithOutNAN.YValues[i];
-				ssxySum += timeStalp * yValue;
-				ssxSum += timeStalp * timeStalp;
-				ssySum += yValue * yValue;
+				double timeDeviation = mTimeStamp - (ulong)dataSeriresWithOutNAN.XValues[i].TotalMilliseconds;
+				double valueDeviation = statisticsData.Mean - dataSeriresWithOutNAN.YValues[i];
+				ssxySum += timeDeviation * valueDeviation;
+				ssxSum += timeDeviation * timeDeviation;
+				ssySum += valueDeviation * valueDeviation;
 			}
 			// Slope is in concentration units per millisecond. For points (0 ms, 1), (1000 ms, 3)
 			// it gives 2/1000 = 0.002.
@@ -204,11 +204,11 @@ namespace Thorlabs.QEPAS.CH4.Services
 				if ( key > endPos )
 					break;
 
-				double timeStalp = mTimeStamp - (ulong)key.TotalMilliseconds;
-				double yValue = statisticsData.Mean - dataSeriresWithOutNAN.YValues[i];
-				ssxySum += timeStalp * yValue;
-				ssxSum += timeStalp * timeStalp;
-				ssySum += yValue * yValue;
+				double timeDeviation = mTimeStamp - (ulong)key.TotalMilliseconds;
+				double valueDeviation = statisticsData.Mean - dataSeriresWithOutNAN.YValues[i];
+				ssxySum += timeDeviation * valueDeviation;
+				ssxSum += timeDeviation * timeDeviation;
+				ssySum += valueDeviation * valueDeviation;
 			}
 			statisticsData.Slope = (float)(ssxySum / ssxSum);
 			statisticsData.StdDev = (float)Math.Sqrt( ( ssySum ) / ( length - 1 ) );

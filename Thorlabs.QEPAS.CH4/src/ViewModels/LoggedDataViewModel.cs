@@ -110,7 +110,7 @@ namespace Thorlabs.QEPAS.CH4.ViewModels
         /// <summary>
         /// The default range is 0 to 10 s, since 100000000 ticks are 10 s.
         /// </summary>
-        TimeSpanRange _measurementVisibleRange = new TimeSpanRange(new TimeSpan(0), new TimeSpan(100000000));
+        TimeSpanRange _measurementVisibleRange = new TimeSpanRange(TimeSpan.Zero, new TimeSpan(100000000));
         public TimeSpanRange MeasurementVisibleRange
         {
             get => _measurementVisibleRange;
@@ -120,8 +120,8 @@ namespace Thorlabs.QEPAS.CH4.ViewModels
             }
         }
 
-        TimeSpan _minOfMeaureData = new TimeSpan(0);
-        TimeSpan _maxOfMeasureData = new TimeSpan(0);
+        TimeSpan _minOfMeaureData = TimeSpan.Zero;
+        TimeSpan _maxOfMeasureData = TimeSpan.Zero;
 
         public LoggedDataViewModel(string logFileName)
         {

@@ -159,7 +159,7 @@ namespace Thorlabs.QEPAS.CH4.ViewModels
         /// <summary>
         /// The default range is 0 to 10 s, since 100000000 ticks are 10 s.
         /// </summary>
-        TimeSpanRange _measurementVisibleRange = new TimeSpanRange(new TimeSpan(0), new TimeSpan(100000000));
+        TimeSpanRange _measurementVisibleRange = new TimeSpanRange(TimeSpan.Zero, new TimeSpan(100000000));
         public TimeSpanRange MeasurementVisibleRange
         {
             get => _measurementVisibleRange;

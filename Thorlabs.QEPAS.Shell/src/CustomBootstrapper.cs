@@ -60,19 +60,15 @@ internal class CustomBootstrapper : UnityBootstrapper
         Container.RegisterInstance (localizationManager);
         Container.RegisterInstance (new ThorLogger ());
 
-        var timeIndication = Properties.Settings.Default.TimeIndication;
-        var pressureUnit = Properties.Settings.Default.PressureUnit;
-        var flowUnit = Properties.Settings.Default.FlowUnit;
         var isDebug = Properties.Settings.Default.IsDebugMode;
-        var listTimeOut = Properties.Settings.Default.ListTimeOut;
 
         var applicationEnvironmentVariable = new ApplicationEnvironmentVariable
         {
-            TimeIndication = timeIndication,
-            PressureUnit = pressureUnit,
-            FlowUnit = flowUnit,
+            TimeIndication = Properties.Settings.Default.TimeIndication,
+            PressureUnit = Properties.Settings.Default.PressureUnit,
+            FlowUnit = Properties.Settings.Default.FlowUnit,
             IsDebugMode = isDebug,
-            ListTimeOut = listTimeOut
+            ListTimeOut = Properties.Settings.Default.ListTimeOut
         };
 
         Container.RegisterInstance (applicationEnvironmentVariable);

@@ -274,10 +274,7 @@ namespace Thorlabs.QEPAS.CH4.ViewModels
 
         private void RefreshCommandExecute()
         {
-            var startPos = _measurementVisibleRange.Min;
-            var endPos = _measurementVisibleRange.Max;
-
-            this.StatisticsData = _statisticsService.Statistic(startPos, endPos);
+            this.StatisticsData = _statisticsService.Statistic(_measurementVisibleRange.Min, _measurementVisibleRange.Max);
 
             StatisticsExportCommand.RaiseCanExecuteChanged();
         }

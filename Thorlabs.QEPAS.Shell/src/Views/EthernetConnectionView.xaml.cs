@@ -26,17 +26,13 @@ public partial class EthernetConnectionView : UserControl
 
     private void Grid_CellValidating (object sender, GridViewCellValidatingEventArgs e)
     {
-        var isValid = true;
-        var errorMessage = "Validation failed. ";
-        var cell = e.Cell;
-
         if (e.NewValue == null)
         {
             return;
         }
 
-        e.ErrorMessage = errorMessage;
-        e.IsValid = isValid;
+        e.ErrorMessage = "Validation failed. ";
+        e.IsValid = true;
     }
 
     private void RadGridView_PreviewKeyDown (object sender, KeyEventArgs e)

@@ -33,9 +33,8 @@ namespace Telerik.Windows.Controls
         {
             if (e.EditAction == DataGridEditAction.Commit)
             {
-                var cell = e.Column.GetCellContent(e.Row)?.Parent as DataGridCell;
                 var newValue = (e.EditingElement as TextBox)?.Text;
-                var args = new GridViewCellValidatingEventArgs(cell, newValue);
+                var args = new GridViewCellValidatingEventArgs(newValue);
                 CellValidating?.Invoke(this, args);
                 if (!args.IsValid)
                 {
@@ -64,13 +63,10 @@ namespace Telerik.Windows.Controls.GridView
 {
     public class GridViewCellValidatingEventArgs : EventArgs
     {
-        public GridViewCellValidatingEventArgs(DataGridCell cell, object newValue)
+        public GridViewCellValidatingEventArgs(object newValue)
         {
-            Cell = cell;
             NewValue = newValue;
         }
-
-        public DataGridCell Cell { get; }
 
         public object NewValue { get; }
 

@@ -316,12 +316,12 @@ namespace Thorlabs.QEPAS.CH4.ViewModels
             get => _isLogDataOn;
             set
             {
-                var eve = new IsLogDataOnChangingArgs { Cancelled = false, NewValue = value };
-                IsLogDataOnChanging?.Invoke(this, eve);
+                var eventArgs = new IsLogDataOnChangingArgs { Cancelled = false, NewValue = value };
+                IsLogDataOnChanging?.Invoke(this, eventArgs);
 
                 // A cancelled change does not raise IsLogDataOnChanged, and the re-raised
                 // notification makes a bound toggle return to the old value.
-                if (eve.Cancelled)
+                if (eventArgs.Cancelled)
                 {
                     OnPropertyChanged(nameof(IsLogDataOn));
                     return;

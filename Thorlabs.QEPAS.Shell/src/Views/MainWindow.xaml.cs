@@ -76,14 +76,14 @@ namespace Thorlabs.QEPAS.Shell.Views
                 {
                     ApplicationTheme.SetColorStyle(1);
 
-                    Style chart1xStyle = new Style(typeof(SciChartSurface));
+                    Style chartStyle = new Style(typeof(SciChartSurface));
                     // The Remove must come before the Add, because ResourceDictionary.Add throws
                     // on a duplicate key. Removing a key that is absent does nothing.
                     Application.Current.Resources.Remove(typeof(SciChartSurface));
-                    chart1xStyle.Setters.Add(new Setter(ThemeManager.ThemeProperty, "ThorlabsDark"));
+                    chartStyle.Setters.Add(new Setter(ThemeManager.ThemeProperty, "ThorlabsDark"));
                     // Keyed by type, this style applies implicitly to every SciChartSurface that
                     // has no explicit style.
-                    Application.Current.Resources.Add(typeof(SciChartSurface), chart1xStyle);
+                    Application.Current.Resources.Add(typeof(SciChartSurface), chartStyle);
 
                     // Saves only on a real change, so repeated clicks do not rewrite the settings
                     // file.
@@ -97,10 +97,10 @@ namespace Thorlabs.QEPAS.Shell.Views
                 {
                     ApplicationTheme.SetColorStyle(0);
 
-                    Style chart1xStyle = new Style(typeof(SciChartSurface));
-                    chart1xStyle.Setters.Add(new Setter(ThemeManager.ThemeProperty, "ThorlabsLight"));
+                    Style chartStyle = new Style(typeof(SciChartSurface));
+                    chartStyle.Setters.Add(new Setter(ThemeManager.ThemeProperty, "ThorlabsLight"));
                     Application.Current.Resources.Remove(typeof(SciChartSurface));
-                    Application.Current.Resources.Add(typeof(SciChartSurface), chart1xStyle);
+                    Application.Current.Resources.Add(typeof(SciChartSurface), chartStyle);
 
                     if (Settings.Default.ColorStyle != "Light")
                     {

@@ -56,8 +56,8 @@ namespace Telerik.Windows.Controls
                     Content = this,
                     Title = Header?.ToString(),
                     SizeToContent = double.IsNaN(Width) ? SizeToContent.WidthAndHeight : SizeToContent.Manual,
-                    Width = double.IsNaN(Width) ? double.NaN : Width,
-                    Height = double.IsNaN(Height) ? double.NaN : Height
+                    Width = Width,
+                    Height = Height
                 };
                 // The size is the window's outer size: the element fills the client area within it.
                 ClearValue(WidthProperty);

@@ -75,8 +75,8 @@ namespace Thorlabs.QEPAS.Tests.CH4
         {
             _simulator.Open(ConnectMode.USB);
 
-            var usb = Assert.Throws<HardwareException>(() => new QEPAS_CH4().OpenViaUSB(Simulator.COM1, Simulator.SN1));
-            Assert.Contains("occupied by another application", usb.Message);
+            var exception = Assert.Throws<HardwareException>(() => new QEPAS_CH4().OpenViaUSB(Simulator.COM1, Simulator.SN1));
+            Assert.Contains("occupied by another application", exception.Message);
         }
 
         [Theory]

@@ -43,13 +43,13 @@ namespace Thorlabs.QEPAS.Tests.Support
         [ModuleInitializer]
         internal static void LetDeviceClassesLoad()
         {
-            var controlName = new Lazy<Assembly>(() =>
+            var presentationFramework = new Lazy<Assembly>(() =>
             {
                 var assembly = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("PresentationFramework"), AssemblyBuilderAccess.Run);
                 assembly.DefineDynamicModule("PresentationFramework").DefineType("System.Windows.Controls.Control", TypeAttributes.Public).CreateType();
                 return assembly;
             });
-            AppDomain.CurrentDomain.AssemblyResolve += (s, e) => new AssemblyName(e.Name).Name == "PresentationFramework" ? controlName.Value : null;
+            AppDomain.CurrentDomain.AssemblyResolve += (s, e) => new AssemblyName(e.Name).Name == "PresentationFramework" ? presentationFramework.Value : null;
         }
 
         public static void Initialize()

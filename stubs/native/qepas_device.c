@@ -509,14 +509,14 @@ static void *open_device(int dev, int via_socket)
     return h;
 }
 
-void *QEPAS_open_sn(const char *sn)
+void *QEPAS_open_sn(const char *com)
 {
     void *h = NULL;
     int i;
 
     pthread_mutex_lock(&g_lock);
-    for (i = 0; g_init_count > 0 && sn != NULL && i < g_device_count; i++)
-        if (strcasecmp(g_devices[i].com, sn) == 0) {
+    for (i = 0; g_init_count > 0 && com != NULL && i < g_device_count; i++)
+        if (strcasecmp(g_devices[i].com, com) == 0) {
             h = open_device(i, 0);
             break;
         }
